@@ -1,3 +1,4 @@
+using HarmonyLib;
 using UnityEngine;
 
 namespace CityPlanner;
@@ -50,5 +51,12 @@ internal static class Basements
                 water.gameObject.SetActive(true);
             }
         }
+    }
+
+    // Player.Update runs every frame in game, so a change of the setting takes hold at once.
+    [HarmonyPatch(typeof(Player), nameof(Player.Update))]
+    private static class TickPatch
+    {
+        private static void Postfix() => Tick();
     }
 }

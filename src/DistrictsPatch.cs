@@ -79,17 +79,18 @@ internal static class DistrictsPatch
         }
 
         // Stock districts left without tiles are removed.
+        var removed = 0;
         foreach (var controller in stock)
         {
-            // Stock districts that kept any tile stay, so this count is of all stock districts,
-            // not of those removed.
+            // Stock districts that kept any tile stay.
             if (controller.cityTiles.Count > 0) continue;
             districts.districtDirectory.Remove(controller);
             UnityEngine.Object.Destroy(controller.gameObject);
+            removed++;
         }
 
         Plugin.Logger.LogInfo(
-            $"Districts applied: {early.Count} planned districts, {placed} tiles, removed {stock.Count} generated districts");
+            $"Districts applied: {early.Count} planned districts, {placed} tiles, removed {removed} generated districts");
     }
 }
 

@@ -1,4 +1,5 @@
 using HarmonyLib;
+using UnityEngine;
 
 namespace CityPlanner;
 
@@ -21,6 +22,44 @@ internal static class Home
         original = null;
         // Clearing the swap flag keeps a later SetResidence call from being redirected.
         own = swapPlayerHome = false;
+    }
+
+    // Keeps the planned home from the citizens who move in: it stands under a copy of its preset
+    // that no citizen may take, until Finish
+    public static void Prepare()
+    {
+        var plan = Plugin.Plan;
+        var home = plan.PlayerHome;
+        if (home == null) return;
+        var where = $"R{home.Row} C{home.Col}";
+        if (HighlanderSingleton<CityBoundaryAndTiles>.Instance.cityTiles.TryGetValue(new Vector2Int(home.Col, plan.Height - 1 - home.Row), out var tile)
+            && tile.building != null)
+        {
+            foreach (var address in CityData.Instance.addressDirectory)
+                if (address.building == tile.building && address.residence?.residenceNumber == home.Number) reserved = address.residence;
+        }
+        if (reserved == null)
+        {
+            Plugin.Logger.LogWarning($"Home: the building at {where} has no home {home.Number}");
+            return;
+        }
+        original = reserved.preset;
+        stand_in = UnityEngine.Object.Instantiate(original);
+        stand_in.forCitizens = false;
+        reserved.preset = stand_in;
+        own = plan.HomeMode == Mode.Own;
+        Plugin.Logger.LogInfo($"Home: home {home.Number} at {where} kept for the player" + (own ? ", who lives there" : ", who may buy it"));
+    }
+
+    // The citizens have moved in, so the home has its own preset back; in mode Own the player's
+    // next new home becomes this one
+    public static void Finish()
+    {
+        if (reserved == null) return;
+        reserved.preset = original;
+        if (stand_in != null) UnityEngine.Object.Destroy(stand_in);
+        stand_in = null;
+        swapPlayerHome = own;
     }
 
     // Once, the player's new home is the reserved one instead

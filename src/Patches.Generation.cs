@@ -1,16 +1,12 @@
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
-using Il2CppInterop.Runtime.Injection;
 using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.Rendering;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace CityPlanner;
 

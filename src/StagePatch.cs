@@ -48,6 +48,9 @@ internal static class StagePatch
         else if (__instance.loadState == CityConstructor.LoadState.Homes && !HomeDone)
         {
             HomeDone = true;
+            // Every unit has its company once Beautification is done, so names go on here.
+            Names.Apply();
+            Names.ApplyUnits();
             Home.Prepare();
         }
         else if (__instance.loadState == CityConstructor.LoadState.FinishHomes && !HomeFinished)
