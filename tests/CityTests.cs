@@ -58,7 +58,8 @@ public class CityTests
             var log = Host.Generate(Host.Plan(StreetTests.Themes)) + Host.Capture(() => Engine.Play(61));
             var lines = log.Split('\n');
             var inGame = Assert.Single(lines, l => l.Contains("In game:"));
-            Assert.Contains($"city 5x5, {CityData.Instance.citizenDirectory.Count} citizens, 0s since generation started", inGame);
+            Assert.Contains($"city 5x5, {CityData.Instance.citizenDirectory.Count} citizens, ", inGame);
+            Assert.Contains("s since generation started", inGame);
             Assert.True(StreetThemes.Refused > 0 && StreetThemes.Placed > 0);
             Assert.Contains($"{AddressWealthPatch.Count} addresses re-valued, {StreetThemes.Refused} grit decorations kept out of wealthy streets, "
                 + $"{StreetThemes.Placed} themed decorations placed", inGame);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using BepInEx;
 using CityPlanner;
 using Xunit;
@@ -14,9 +15,11 @@ internal static class Host
     private static readonly string Root = Path.Combine(Path.GetTempPath(), "cityplanner-tests-" + Environment.ProcessId);
     private static readonly string PlanFile = Path.Combine(Root, "config", "CityPlanner", "plan.json");
     public static readonly string ConfigFile = Path.Combine(Root, "config", "cityplanner.cfg");
-    public static readonly string LoadLog;
+    public static string LoadLog;
 
-    static Host()
+    // Before any test runs, as BepInEx loads the plug-in before the game starts
+    [ModuleInitializer]
+    internal static void Load()
     {
         Paths.ConfigPath = Path.Combine(Root, "config");
         Paths.CachePath = Path.Combine(Root, "cache");
