@@ -69,6 +69,8 @@ internal class Plan {
     /// the first from the top row.
     /// </summary>
     public PlannedTile Nearest(int x, int y) {
+        // Asked for every tile by several passes and for every material key, so each answer is kept.
+        if (nearest.TryGetValue((x, y), out var known)) return known;
         PlannedTile best = null;
         var bestDistance = long.MaxValue;
         for (var ty = Height - 1; ty >= 0; ty--) {
@@ -80,8 +82,10 @@ internal class Plan {
                 bestDistance = distance;
             }
         }
-        return best;
+        return nearest[(x, y)] = best;
     }
+
+    private readonly Dictionary<(int X, int Y), PlannedTile> nearest = new();
 
     private static readonly JsonSerializerOptions Options = new() {
         PropertyNameCaseInsensitive = true, IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
