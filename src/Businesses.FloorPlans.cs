@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using UnityEngine;
 
 namespace CityPlanner;
@@ -34,14 +35,14 @@ internal static partial class Businesses
             return true;
         }
 
-        /// <summary>How many of the needed units a floor plan holds. Each line of a plan is one unit, its layout's name
-        /// first.</summary>
+        /// <summary>How many of the needed units a floor plan holds. A plan is the JSON array of its floor's units, each
+        /// naming its layout.</summary>
         private static int Held(TextAsset blueprint, Dictionary<string, int> want)
         {
             Dictionary<string, int> has = new();
-            foreach (string line in blueprint.text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            foreach (JsonElement unit in JsonDocument.Parse(blueprint.text).RootElement.EnumerateArray())
             {
-                string layout = line.Split(' ')[0];
+                string layout = unit.GetProperty("layout").GetString();
                 has[layout] = has.GetValueOrDefault(layout) + 1;
             }
 

@@ -18,8 +18,9 @@ internal static class Echelons
         // From this stage on the floors are laid out, so the game's setting comes back for the
         // rest of the load and for play.
         if (constructor.loadState >= CityConstructor.LoadState.RemovingDuplicateHomes) { Restore(); return; }
-        // Switched off once per city; switchedOff stops repeated logs and repeated writes.
-        if (switchedOff || Game.Instance == null) return;
+        // Switched off once per city; switchedOff stops repeated logs and repeated writes. A game
+        // that has them off already is left alone, so Restore doesn't switch them on.
+        if (switchedOff || Game.Instance == null || !Game.Instance.allowEchelons) return;
         Game.Instance.allowEchelons = false;
         switchedOff = true;
         Plugin.Logger.LogInfo("Echelons off for this city: the towers' top floors are built as ordinary floors");

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
 
@@ -31,24 +32,26 @@ internal static class Home
         var plan = Plugin.Plan;
         var home = plan.PlayerHome;
         if (home == null) return;
-        var where = $"R{home.Row} C{home.Col}";
+        var homes = new List<NewAddress>();
         if (HighlanderSingleton<CityBoundaryAndTiles>.Instance.cityTiles.TryGetValue(new Vector2Int(home.Col, plan.Height - 1 - home.Row), out var tile)
             && tile.building != null)
         {
             foreach (var address in CityData.Instance.addressDirectory)
-                if (address.building == tile.building && address.residence?.residenceNumber == home.Number) reserved = address.residence;
+                if (address.building == tile.building && address.residence != null) homes.Add(address);
         }
-        if (reserved == null)
+        // Counted in floor order as the planned names are, the id breaking ties.
+        homes.Sort((a, b) => Names.Ordinal(a) == Names.Ordinal(b) ? a.id.CompareTo(b.id) : Names.Ordinal(a).CompareTo(Names.Ordinal(b)));
+        if (home.Number < 1 || home.Number > homes.Count)
         {
-            Plugin.Logger.LogWarning($"Home: the building at {where} has no home {home.Number}");
+            Plugin.Logger.LogWarning($"Home: no home {home.Number} at R{home.Row} C{home.Col}; the city's homes are left to the game");
             return;
         }
+        reserved = homes[home.Number - 1].residence;
         original = reserved.preset;
         stand_in = UnityEngine.Object.Instantiate(original);
         stand_in.forCitizens = false;
         reserved.preset = stand_in;
         own = plan.HomeMode == Mode.Own;
-        Plugin.Logger.LogInfo($"Home: home {home.Number} at {where} kept for the player" + (own ? ", who lives there" : ", who may buy it"));
     }
 
     // The citizens have moved in, so the home has its own preset back; in mode Own the player's
@@ -60,6 +63,8 @@ internal static class Home
         if (stand_in != null) UnityEngine.Object.Destroy(stand_in);
         stand_in = null;
         swapPlayerHome = own;
+        var home = Plugin.Plan.PlayerHome;
+        Plugin.Logger.LogInfo($"Home: home {home.Number} at R{home.Row} C{home.Col} kept for the player" + (own ? ", who lives there" : ", free to buy"));
     }
 
     // Once, the player's new home is the reserved one instead

@@ -1,8 +1,8 @@
 // Stand-in for the game's city objects: tiles, nodes, districts, blocks, streets, buildings, floors,
 // addresses, rooms, companies, citizens and homes, with the game's own rules in their plainest
 // working form. Nothing is drawn, so a material only records what it is.
-using System;
 using System.Linq;
+using System.Text.Json;
 using Il2CppSystem.Collections.Generic;
 using UnityEngine;
 
@@ -233,11 +233,8 @@ public class NewBuilding : MonoBehaviour
                 floor = number, building = this,
                 isEchelons = Game.Instance.allowEchelons && preset.buildingFeaturesEchelonFloors && number >= preset.echelonFloorStart };
             floors.Add(floor);
-            foreach (var line in blueprint.text.Split('\n', StringSplitOptions.RemoveEmptyEntries))
-            {
-                var unit = line.Split(' ');
-                AddUnit(floor, Catalogue.Layout(unit[0]), int.Parse(unit[1]));
-            }
+            foreach (var unit in JsonDocument.Parse(blueprint.text).RootElement.EnumerateArray())
+                AddUnit(floor, Catalogue.Layout(unit.GetProperty("layout").GetString()), unit.GetProperty("size").GetInt32());
         }
         return number;
     }

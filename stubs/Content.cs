@@ -1,7 +1,9 @@
 // Stand-in for the game's content: its preset types and a small fixed catalogue, as the game ships
-// its own. A plan names these presets (the README lists them). A blueprint lists the units of a
-// floor, a line each: the layout's name, then the unit's size in nodes.
+// its own. A plan names these presets (the README lists them). A blueprint is the JSON array of a
+// floor's units, each with its layout's name and its size in nodes; the catalogue writes them
+// shorter, a line each.
 using System.Linq;
+using System.Text.Json;
 using Il2CppSystem.Collections.Generic;
 using UnityEngine;
 
@@ -180,7 +182,8 @@ internal static class Catalogue
         BuildingPreset.InteriorFloorSetting Setting(int count, params string[] plans)
         {
             var setting = new BuildingPreset.InteriorFloorSetting { floors = count };
-            foreach (var plan in plans.Where(p => p != null)) setting.blueprints.Add(new TextAsset(plan) { name = name + " floor plan" });
+            foreach (var plan in plans.Where(p => p != null)) setting.blueprints.Add(new TextAsset(JsonSerializer.Serialize(plan.Split('\n').Select(unit => unit.Split(' '))
+                .Select(unit => new { layout = unit[0], size = int.Parse(unit[1]) }))) { name = name + " floor plan" });
             return setting;
         }
 

@@ -10,13 +10,14 @@ public class CityTests
     {
         var log = Host.Generate(Host.Plan("""
             "tiles": [{ "row": 1, "col": 1, "building": "Office Block", "decor": { "style": "Modern", "scheme": "sandstone", "wood": "5A3A22",
-                "floor": "Oak Boards", "walls": "Brick", "paint": { "walls-c1": "#A03020", "floor-x9": "#000000" }, "grime": 3 } }]
+                "floor": "Oak Boards", "walls": "Brick", "paint": { "walls-c1": "#A03020", "floor-x9": "#000000", "roof-c1": "#000000" }, "grime": 3 } }]
             """).Replace("\"density\": \"high\" }", "\"density\": \"high\", \"decor\": { \"scheme\": \"Dockside\", \"ceiling\": \"Tin Ceiling\" } }"));
         var b = Host.Tile(1, 1).building;
         Assert.Equal(("Modern", "Sandstone", "#5A3A22"), (b.designStyle.name, b.colourScheme.name, b.wood.ToString()));
         Assert.Equal(("Oak Boards", "Brick", "Tin Ceiling"), (b.floorMaterial.name, b.defaultWallMaterial.name, b.ceilingMaterial.name));
         Assert.Equal("#A03020", b.defaultWallKey.colour1.ToString());
         Assert.Contains("'floor-x9' isn't main, c1, c2 or c3", log);
+        Assert.Contains("can't paint 'roof-c1 #000000'", log);
         foreach (var room in b.rooms)
         {
             var follows = room.preset.decorSetting == RoomConfiguration.DecorSetting.buildingDecor;

@@ -60,14 +60,14 @@ public class GenerationTests
     }
 
     [Fact]
-    public void AddressesAreNumberedInThePlansOrder()
+    public void AddressesAreNumberedInTheGamesTileOrder()
     {
-        // The planned building is made first, but numbered after the tiles above and before it.
+        // The planned building is made first, but numbered where the game's walk of its tiles finds it.
         Host.Generate(Host.Plan("\"tiles\": [{ \"row\": 2, \"col\": 2, \"building\": \"Factory\" }]"));
         var numbered = CityData.Instance.buildingDirectory.SelectMany(b => b.addresses).Select(a => a.id).ToList();
         Assert.Equal(Enumerable.Range(1, numbered.Count), numbered);
-        var order = CityData.Instance.buildingDirectory.Select(b => (-b.cityTile.cityCoord.y, b.cityTile.cityCoord.x)).ToList();
-        Assert.Equal(order.Order(), order);
+        var walk = HighlanderSingleton<CityBoundaryAndTiles>.Instance.cityTiles.Values.Where(t => t.building != null).Select(t => t.building);
+        Assert.Equal(walk, CityData.Instance.buildingDirectory);
     }
 
     [Fact]
@@ -85,6 +85,15 @@ public class GenerationTests
         tower = Host.Tile(1, 1).building;
         Assert.Equal(2, tower.floors.Count(f => f.isEchelons));
         Assert.Equal(2, tower.laserScreens.Count);
+
+        // A game with echelons off by its own setting keeps them off.
+        Game.Instance.allowEchelons = false;
+        try
+        {
+            Assert.DoesNotContain("Echelons off", Host.Generate(Host.Plan(towers)));
+            Assert.False(Game.Instance.allowEchelons);
+        }
+        finally { Game.Instance.allowEchelons = true; }
     }
 
     [Fact]
@@ -98,6 +107,15 @@ public class GenerationTests
         Assert.True(byFloor[0] < byFloor[1] && byFloor[1] < byFloor[2]);
         var floorOne = units.Where(a => a.floor.floor == 1).ToList();
         Assert.True(floorOne.First(a => a.nodes.Count == 24).normalizedLandValue > floorOne.First(a => a.nodes.Count == 20).normalizedLandValue);
+        // Once the unit has its business, the business's own range holds it.
+        var top = units.Last(a => a.addressPreset?.name == "Law Firm");
+        top.addressPreset.maximumLandValue = 0.46f;
+        try
+        {
+            top.CalculateLandValue();
+            Assert.Equal(0.46f, top.normalizedLandValue);
+        }
+        finally { top.addressPreset.maximumLandValue = 1f; }
 
         Plugin.HomeWealth.Value = false;
         try
@@ -117,5 +135,11 @@ public class GenerationTests
         var expected = street.nodes.Average(n => (int)n.tile.cityTile.landValue / 4f);
         Assert.Equal(expected, Toolbox.Instance.GetNormalizedLandValue(street, false), 4);
         Assert.NotEqual(expected, (int)street.nodes[0].tile.cityTile.landValue / 4f, 4);
+
+        // The value is kept until the cache is reset, as each new city does.
+        foreach (var node in street.nodes) node.tile.cityTile.landValue = BuildingPreset.LandValue.veryHigh;
+        Assert.Equal(expected, Toolbox.Instance.GetNormalizedLandValue(street, false), 4);
+        StreetWealthPatch.Reset();
+        Assert.Equal(1f, Toolbox.Instance.GetNormalizedLandValue(street, false));
     }
 }

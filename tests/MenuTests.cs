@@ -7,7 +7,7 @@ public class MenuTests
     [Fact]
     public void TheMenuRereadsThePlanAndAppendsItsSizeAndTheKeptSizesOnce()
     {
-        Plugin.KeepSizes.Value = "9X9, 34x";
+        Plugin.KeepSizes.Value = "9X9, 34x, 8x8";
         try
         {
             // A list the game builds anew is sized again: the kept sizes join it.
@@ -20,18 +20,24 @@ public class MenuTests
             Assert.Equal(12, Plugin.Plan.Width);
             Assert.Single(options, "Planned city (10 × 10 blocks)");
             Assert.Single(options, "Extra large (7 × 7 blocks)");
-            Assert.Equal(options.Length, CityControls.Instance.citySizes.Count);
+            // 34x doesn't read as a size, and 8x8 is the stock Medium.
+            Assert.Equal((5, 5), (options.Length, CityControls.Instance.citySizes.Count));
             Assert.Equal(3, options.Count(o => o.StartsWith("Small") || o.StartsWith("Medium") || o.StartsWith("Large")));
             Assert.Contains("12x12", Plugin.KeepSizes.Value.Split(','));
             var slot = System.Array.IndexOf(options, "Planned city (10 × 10 blocks)");
             Assert.Equal(12, Toolbox.Instance.GetCitySizeFromValue(slot).x);
 
-            // While a city is generated the plan in use stays.
+            // While a city is generated the plan in use stays; once it is built the file is read again.
             Host.WritePlan(Host.Plan());
-            CityConstructor.Instance.generating = true;
-            try { Engine.OpenMainMenu(); }
-            finally { CityConstructor.Instance.generating = false; }
+            RestartSafeController.Instance.cityX = RestartSafeController.Instance.cityY = 12;
+            var constructor = CityConstructor.Instance;
+            constructor.GenerateNewCity();
+            constructor.Update();
+            Engine.OpenMainMenu();
             Assert.Equal(12, Plugin.Plan.Width);
+            while (constructor.generating) constructor.Update();
+            Engine.OpenMainMenu();
+            Assert.Equal(5, Plugin.Plan.Width);
         }
         finally
         {
