@@ -25,6 +25,8 @@ internal static class Host
         Paths.CachePath = Path.Combine(Root, "cache");
         WritePlan(Plan());
         LoadLog = Capture(() => new Plugin().Load());
+        // The folder is this run's alone, so it goes with the run.
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, true);
     }
 
     // A 5 x 5 grid: Uptown (Commercial, high) and Docks (Industrial, low), the ring without a
