@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using HarmonyLib;
 using UnityEngine;
 
@@ -40,7 +41,7 @@ internal static class Home
                 if (address.building == tile.building && address.residence != null) homes.Add(address);
         }
         // Counted in floor order as the planned names are, the id breaking ties.
-        homes.Sort((a, b) => Names.Ordinal(a) == Names.Ordinal(b) ? a.id.CompareTo(b.id) : Names.Ordinal(a).CompareTo(Names.Ordinal(b)));
+        homes = homes.OrderBy(Names.Ordinal).ThenBy(a => a.id).ToList();
         if (home.Number < 1 || home.Number > homes.Count)
         {
             Plugin.Logger.LogWarning($"Home: no home {home.Number} at R{home.Row} C{home.Col}; the city's homes are left to the game");
