@@ -102,9 +102,11 @@ internal static partial class Businesses
                     continue;
                 }
 
-                // Takes the first free fitting unit in floor order, so lower floors fill first and
-                // no unit takes two businesses.
-                NewAddress unit = list.FirstOrDefault(a => !Planned.Contains(a.Pointer) && Fits(preset, a.preset));
+                // Takes the first free fitting unit in floor order that the business may take, so lower
+                // floors fill first and no unit takes two businesses. If none may, the first free
+                // fitting unit gives the reason.
+                NewAddress unit = list.FirstOrDefault(a => !Planned.Contains(a.Pointer) && Fits(preset, a.preset) && WhyNot(preset, a) == null)
+                    ?? list.FirstOrDefault(a => !Planned.Contains(a.Pointer) && Fits(preset, a.preset));
                 if (unit == null)
                 {
                     Plugin.Logger.LogWarning("Businesses for " + where + ": " + building.preset.name + " has no free unit for " + want + "; left to the game");

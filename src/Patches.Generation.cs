@@ -115,6 +115,7 @@ internal static class GenerateTimer
         StreetThemes.Restore();
         StreetThemes.Refused = StreetThemes.Placed = 0;
         StreetWealthPatch.Reset();
+        Telemetry.started = false;
         Timer = Stopwatch.StartNew();
         var info = RestartSafeController.Instance;
         Plugin.Logger.LogInfo($"Generating {info.cityName} at {info.cityX}x{info.cityY}{(Plugin.Active ? " from the plan" : "")}");
@@ -127,7 +128,7 @@ internal static class GenerateTimer
 [HarmonyPatch(typeof(Player), nameof(Player.Update))]
 internal static class Telemetry
 {
-    private static bool started;
+    internal static bool started;
     private static float windowStart;
     private static float lastFrame;
     private static float minFps = float.MaxValue;

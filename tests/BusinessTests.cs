@@ -38,11 +38,13 @@ public class BusinessTests
         try
         {
             var log = Host.Generate(Host.Plan("""
-                "tiles": [{ "row": 1, "col": 1, "building": "Tenement", "businesses": ["Corner Shop", "Speakeasy"] },
+                "tiles": [{ "row": 1, "col": 1, "building": "Tenement", "businesses": ["Corner Shop", "Speakeasy", "Speakeasy"] },
                           { "row": 1, "col": 2, "building": "Office Block", "businesses": ["Diner", "Law Firm"] }]
                 """));
             Assert.Contains("Corner Shop can't go in Tenement (switched off in the game)", log);
-            // Upper floors come first, and the first den is on floor 1.
+            // Upper floors come first and the first den is on floor 1, too high for a speakeasy, so
+            // the first takes the basement den and the second has none left.
+            Assert.Contains("Speakeasy in Tenement at tile R1 C1, floor -1", log);
             Assert.Contains("Speakeasy can't go in Tenement (not on that floor)", log);
             Assert.Contains("Diner can't go in Office Block (unit is the wrong size)", log);
             Assert.Contains("Law Firm can't go in Office Block (only in other buildings)", log);
