@@ -105,8 +105,8 @@ internal static partial class Businesses
                 // Takes the first free fitting unit in floor order that the business may take, so lower
                 // floors fill first and no unit takes two businesses. If none may, the first free
                 // fitting unit gives the reason.
-                NewAddress unit = list.FirstOrDefault(a => !Planned.Contains(a.Pointer) && Fits(preset, a.preset) && WhyNot(preset, a) == null)
-                    ?? list.FirstOrDefault(a => !Planned.Contains(a.Pointer) && Fits(preset, a.preset));
+                IEnumerable<NewAddress> free = list.Where(a => !Planned.Contains(a.Pointer) && Fits(preset, a.preset));
+                NewAddress unit = free.FirstOrDefault(a => WhyNot(preset, a) == null) ?? free.FirstOrDefault();
                 if (unit == null)
                 {
                     Plugin.Logger.LogWarning("Businesses for " + where + ": " + building.preset.name + " has no free unit for " + want + "; left to the game");
