@@ -9,7 +9,7 @@ internal static class BuildingsPatch
 {
     public static void Run()
     {
-        var landmarks = HighlanderSingleton<CityBuildings>.Instance;
+        var cityBuildings = HighlanderSingleton<CityBuildings>.Instance;
         try
         {
             var plan = Plugin.Plan;
@@ -46,7 +46,7 @@ internal static class BuildingsPatch
                 }
 
                 var building = UnityEngine.Object.Instantiate(
-                    landmarks.buildingPrefab, cityTile.transform)
+                    cityBuildings.buildingPrefab, cityTile.transform)
                     .GetComponent<NewBuilding>();
 
                 building.Setup(cityTile, preset, isStart: false, 0);

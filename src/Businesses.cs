@@ -46,7 +46,7 @@ internal static partial class Businesses
             }
         }
 
-        // Each building's units whose type the game assigns itself, in floor order (see Il2cppOrder).
+        // Each building's units whose type the game assigns itself, in floor order (see FloorOrder).
         Dictionary<IntPtr, List<NewAddress>> units = new();
         foreach (NewAddress a in CityData.Instance.addressDirectory)
         {
@@ -64,8 +64,8 @@ internal static partial class Businesses
         }
         foreach (List<NewAddress> list in units.Values)
         {
-            // Floor order first, the id breaks ties - see Il2cppOrder.
-            list.Sort((a, b) => Il2cppOrder(a) == Il2cppOrder(b) ? a.id.CompareTo(b.id) : Il2cppOrder(a).CompareTo(Il2cppOrder(b)));
+            // Floor order first, the id breaks ties - see FloorOrder.
+            list.Sort((a, b) => FloorOrder(a) == FloorOrder(b) ? a.id.CompareTo(b.id) : FloorOrder(a).CompareTo(FloorOrder(b)));
         }
 
         int placed = 0, unplaced = 0;
@@ -241,7 +241,7 @@ internal static partial class Businesses
     private static bool assigning;
 
     /// <summary>Ground and upper floors first, counted upwards, then basements, then units with no floor.</summary>
-    internal static int Il2cppOrder(NewAddress a) => a.floor == null ? 999 : a.floor.floor < 0 ? 100 - a.floor.floor : a.floor.floor;
+    internal static int FloorOrder(NewAddress a) => a.floor == null ? 999 : a.floor.floor < 0 ? 100 - a.floor.floor : a.floor.floor;
 
 
     /// <summary>AssignPurpose is where the game decides a unit's type. A planned unit keeps the decision the plan made.</summary>

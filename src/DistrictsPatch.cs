@@ -44,7 +44,7 @@ internal static class DistrictsPatch
         // Copied before planned districts are added, so the cleanup below only ever considers
         // stock districts.
         var stock = districts.districtDirectory.ToArray().ToList();
-        var early = new Dictionary<char, DistrictController>();
+        var planned = new Dictionary<char, DistrictController>();
 
         Created.Clear();
         foreach (var spec in plan.Districts.Values)
@@ -61,7 +61,7 @@ internal static class DistrictsPatch
                 districts.districtPrefab, PrefabControls.Instance.cityContainer.transform)
                 .GetComponent<DistrictController>();
             controller.Setup(preset);
-            early[spec.Key] = controller;
+            planned[spec.Key] = controller;
             Created[controller.districtID] = spec;
         }
 
@@ -71,7 +71,7 @@ internal static class DistrictsPatch
             var coord = entry.Key;
             var near = plan.Nearest(coord.x, coord.y);
             // A tile whose nearest planned district was skipped is left as it was.
-            if (early.TryGetValue(near.District.Key, out var controller))
+            if (planned.TryGetValue(near.District.Key, out var controller))
             {
                 controller.AddCityTile(entry.Value);
                 placed++;
@@ -90,7 +90,7 @@ internal static class DistrictsPatch
         }
 
         Plugin.Logger.LogInfo(
-            $"Districts applied: {early.Count} planned districts, {placed} tiles, removed {removed} generated districts");
+            $"Districts applied: {planned.Count} planned districts, {placed} tiles, removed {removed} generated districts");
     }
 }
 

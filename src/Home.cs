@@ -10,7 +10,7 @@ internal static class Home
     internal enum Mode { Own, Buy }
     private static ResidenceController reserved;
     private static ResidencePreset original;
-    private static ResidencePreset stand_in;
+    private static ResidencePreset standIn;
     private static bool own;
     private static bool swapPlayerHome;
 
@@ -18,9 +18,9 @@ internal static class Home
     public static void Restore()
     {
         if (reserved != null && original != null) reserved.preset = original;
-        if (stand_in != null) UnityEngine.Object.Destroy(stand_in);
+        if (standIn != null) UnityEngine.Object.Destroy(standIn);
         reserved = null;
-        stand_in = null;
+        standIn = null;
         original = null;
         // Clearing the swap flag keeps a later SetResidence call from being redirected.
         own = swapPlayerHome = false;
@@ -49,9 +49,9 @@ internal static class Home
         }
         reserved = homes[home.Number - 1].residence;
         original = reserved.preset;
-        stand_in = UnityEngine.Object.Instantiate(original);
-        stand_in.forCitizens = false;
-        reserved.preset = stand_in;
+        standIn = UnityEngine.Object.Instantiate(original);
+        standIn.forCitizens = false;
+        reserved.preset = standIn;
         own = plan.HomeMode == Mode.Own;
     }
 
@@ -61,8 +61,8 @@ internal static class Home
     {
         if (reserved == null) return;
         reserved.preset = original;
-        if (stand_in != null) UnityEngine.Object.Destroy(stand_in);
-        stand_in = null;
+        if (standIn != null) UnityEngine.Object.Destroy(standIn);
+        standIn = null;
         swapPlayerHome = own;
         var home = Plugin.Plan.PlayerHome;
         Plugin.Logger.LogInfo($"Home: home {home.Number} at R{home.Row} C{home.Col} kept for the player" + (own ? ", who lives there" : ", free to buy"));

@@ -37,7 +37,7 @@ static class Names {
         if (plan.StreetNames.Count > 0) {
             // Each ground tile maps to the street it belongs to; a gap sits between two
             // cells, so the boundary tile on either side of it is tried.
-            var streets_ = new System.Collections.Generic.Dictionary<(int x, int y), StreetController>();
+            var streetAt = new System.Collections.Generic.Dictionary<(int x, int y), StreetController>();
             foreach (var street in CityData.Instance.streetDirectory) {
                 if (street == null) continue;
                 foreach (var tile in street.tiles) {
@@ -48,7 +48,7 @@ static class Names {
                     // Only ground-level tiles are mapped, so a gap never resolves to a tile above
                     // ground.
                     if (c.z != 0) continue;
-                    streets_[(c.x, c.y)] = street;
+                    streetAt[(c.x, c.y)] = street;
                 }
             }
             // Each plan cell spans step tiles per side; with step 4, vertical gap (2, 1) tries
@@ -69,7 +69,7 @@ static class Names {
                 foreach (var side in sides) {
                     // TryGetValue resets piece to null on a miss, so piece is null afterwards only
                     // when no side matched.
-                    if (streets_.TryGetValue(side, out piece)) break;
+                    if (streetAt.TryGetValue(side, out piece)) break;
                 }
                 if (piece == null) {
                     missing.Add($"street at {gap}");
@@ -163,13 +163,13 @@ static class Names {
             // An address named once in this building is not taken by a later unit.
             var used = new System.Collections.Generic.HashSet<System.IntPtr>();
             bool Free(NewAddress a) => !used.Contains(a.Pointer);
-            NewAddress at(System.Func<NewAddress, bool> match) =>
+            NewAddress First(System.Func<NewAddress, bool> match) =>
                 here?.FirstOrDefault(match);
             NewAddress Find(string what) {
                 NewAddress found;
                 // "Office" matches any of the office layouts instead of one preset name.
                 if (what == "Office") {
-                    found = at(a => Free(a) && a.preset != null
+                    found = First(a => Free(a) && a.preset != null
                         && OfficeLayouts.Contains(a.preset.name));
                 } else {
                     bool PresetIs(NewAddress a) =>
@@ -178,11 +178,11 @@ static class Names {
                         Free(a) && a.addressPreset?.name == what;
                     if (what is "Eatery" or "Retail" or "Den") {
                         // Addresses held in Businesses.Planned are left out for these kinds.
-                        found = at(a => PresetIs(a) && !Businesses.Planned.Contains(a.Pointer));
+                        found = First(a => PresetIs(a) && !Businesses.Planned.Contains(a.Pointer));
                     } else {
                         // Two passes, the planned spots first.
-                        found = at(a => DesignIs(a) && Businesses.Planned.Contains(a.Pointer))
-                            ?? at(a => DesignIs(a));
+                        found = First(a => DesignIs(a) && Businesses.Planned.Contains(a.Pointer))
+                            ?? First(a => DesignIs(a));
                     }
                 }
                 return found;
