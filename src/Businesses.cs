@@ -32,8 +32,6 @@ internal static partial class Businesses
         catch (Exception e) { Plugin.Logger.LogError("Placing businesses failed: " + e); }
     }
 
-    // ---- placing ----
-
     private static void Apply(Plan plan)
     {
         // Names match case-insensitively; when two presets share a name, the later one wins.
@@ -261,8 +259,8 @@ internal static partial class Businesses
     [HarmonyLib.HarmonyPatch(typeof(NewBuilding), nameof(NewBuilding.LoadInterior))]
     private static partial class FloorPlanPatch
     {
-        private static readonly List<(Il2CppSystem.Collections.Generic.List<UnityEngine.TextAsset> list,
-            UnityEngine.TextAsset[] full)> narrowed = new();
+        private static readonly List<(Il2CppSystem.Collections.Generic.List<TextAsset> list,
+            TextAsset[] full)> narrowed = new();
 
         private static void Prefix(NewBuilding __instance)
         {
@@ -327,10 +325,10 @@ internal static partial class Businesses
         /// </summary>
         private static void Finalizer()
         {
-            foreach ((Il2CppSystem.Collections.Generic.List<UnityEngine.TextAsset> list, UnityEngine.TextAsset[] full) in narrowed)
+            foreach ((Il2CppSystem.Collections.Generic.List<TextAsset> list, TextAsset[] full) in narrowed)
             {
                 list.Clear();
-                foreach (UnityEngine.TextAsset f in full)
+                foreach (TextAsset f in full)
                 {
                     list.Add(f);
                 }

@@ -51,8 +51,7 @@ internal static class Decor
                 if (p != null && !schemes.ContainsKey(p.name)) schemes[p.name] = p;
             }
         }
-        if (!schemes.TryGetValue(name, out var preset)) return null;
-        return preset;
+        return schemes.GetValueOrDefault(name);
     }
 
     // A material group of the given type by its name, null when there isn't one

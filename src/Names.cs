@@ -166,10 +166,9 @@ static class Names {
             NewAddress First(System.Func<NewAddress, bool> match) =>
                 here?.FirstOrDefault(match);
             NewAddress Find(string what) {
-                NewAddress found;
                 // "Office" matches any of the office layouts instead of one preset name.
                 if (what == "Office") {
-                    found = First(a => Free(a) && a.preset != null
+                    return First(a => Free(a) && a.preset != null
                         && OfficeLayouts.Contains(a.preset.name));
                 } else {
                     bool PresetIs(NewAddress a) =>
@@ -178,14 +177,13 @@ static class Names {
                         Free(a) && a.addressPreset?.name == what;
                     if (what is "Eatery" or "Retail" or "Den") {
                         // Addresses held in Businesses.Planned are left out for these kinds.
-                        found = First(a => PresetIs(a) && !Businesses.Planned.Contains(a.Pointer));
+                        return First(a => PresetIs(a) && !Businesses.Planned.Contains(a.Pointer));
                     } else {
                         // Two passes, the planned spots first.
-                        found = First(a => DesignIs(a) && Businesses.Planned.Contains(a.Pointer))
+                        return First(a => DesignIs(a) && Businesses.Planned.Contains(a.Pointer))
                             ?? First(a => DesignIs(a));
                     }
                 }
-                return found;
             }
             foreach (var (what, name) in units) {
                 var unit = Find(what);

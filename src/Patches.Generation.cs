@@ -57,9 +57,8 @@ internal static class PlacementPatch
         }
         // Grit decorations stay off streets that are already well off.
         CityTile tile = __result.anchorNode?.tile?.cityTile;
-        // Grit is refused only at or above the configured land value. Comparison is by the
-        // underlying integer of each enum.
-        if (tile == null || (int)tile.landValue < (int)Plugin.GritFreeFrom.Value)
+        // Grit is refused only at or above the configured land value.
+        if (tile == null || tile.landValue < Plugin.GritFreeFrom.Value)
         {
             return;
         }

@@ -35,7 +35,7 @@ internal class PlannedTile {
     public string Building;
     public NewBuilding.Direction? Facing;
     /// <summary>Business preset names. Filled in by the plan and never replaced, only added to.</summary>
-    public readonly System.Collections.Generic.List<string> Businesses = new();
+    public readonly List<string> Businesses = new();
 }
 
 internal record PlannedHome(int Row, int Col, int Number);
