@@ -226,14 +226,14 @@ public class NewBuilding : MonoBehaviour
 
     private int AddFloors(BuildingPreset.InteriorFloorSetting setting, int number, int step)
     {
-        var blueprint = setting.blueprints[buildingID % setting.blueprints.Count];
+        var units = JsonDocument.Parse(setting.blueprints[buildingID % setting.blueprints.Count].text).RootElement;
         for (var i = 0; i < setting.floors; i++, number += step)
         {
             var floor = new NewFloor {
                 floor = number, building = this,
                 isEchelons = Game.Instance.allowEchelons && preset.buildingFeaturesEchelonFloors && number >= preset.echelonFloorStart };
             floors.Add(floor);
-            foreach (var unit in JsonDocument.Parse(blueprint.text).RootElement.EnumerateArray())
+            foreach (var unit in units.EnumerateArray())
                 AddUnit(floor, Catalogue.Layout(unit.GetProperty("layout").GetString()), unit.GetProperty("size").GetInt32());
         }
         return number;
